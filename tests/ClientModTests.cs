@@ -85,7 +85,7 @@ public class ClientModTests
         return other;
     }
 
-    private WeightedFloat? Modifier(ClientApi onApi) => onApi.Ambient.CurrentModifiers.GetValueOrDefault(ModifierKey)?.SceneBrightness;
+    private static WeightedFloat? Modifier(ClientApi onApi) => onApi.Ambient.CurrentModifiers.GetValueOrDefault(ModifierKey)?.SceneBrightness;
 
     private WeightedFloat? TickIn(EnumSeason season)
     {
@@ -135,7 +135,7 @@ public class ClientModTests
         Send(Share("a", 1, (0, 0, 9, 9)));
         Send(Share("b", 2, (5, 5, 14, 14)));
         // Screen (100 + 2x, 50 + 2z) shows world block (x, z).
-        Assert.Equal("Farm a (Ann)|", Hover(102, 60));
+        Assert.Equal("Farm a (Ann)|", Hover(119, 56));
         Assert.Equal("Farm a (Ann)|Farm b (Ann)|", Hover(116, 66));
         Assert.Equal("", Hover(99, 60));
     }
@@ -163,8 +163,10 @@ public class ClientModTests
         Assert.Equal([2, 3], DrawnColours());
 
         Send(new ClaimMapSyncPacket { Entries = [Share("c", 4, (0, 0, 0, 0))] });
-        Assert.Equal([4], DrawnColours());
-        Assert.Single(api.Render.Textures);
+        Send(Share("d", 5, (0, 0, 0, 0)));
+        api.Event.PassTime(1000);
+        Assert.Equal([4, 5], DrawnColours());
+        Assert.Equal(2, api.Render.Textures.Count);
     }
 
     [Fact]
