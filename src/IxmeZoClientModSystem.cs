@@ -1,11 +1,12 @@
 /*
  * Runs only on the client and does two separate jobs. Claim-map packets arrive on one network
  * channel, are moved onto the main thread and are handed to the single ClaimMapLayer registered
- * with the world map; a full sync is held back until that layer can be found. A one-second tick
+ * with the world map; all are held as one full sync until that layer can be found. A one-second tick
  * checks the player's season and, in winter, installs an ambient modifier that raises scene
  * brightness, removing it otherwise. Dispose stops both ticks and drops the modifier.
  */
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using IxmeZo.Client.ClaimMap;
 using IxmeZo.Shared.ClaimMap;
@@ -24,8 +25,8 @@ public class IxmeZoClientModSystem : ModSystem
     private WinterVisibilityConfig? visibilityConfig;
     private ClaimMapLayer? layer;
     /// <summary>
-    /// Latest full sync not yet applied. A newer sync overwrites an older one, and ApplyPendingSync
-    /// clears it only after the layer has taken it.
+    /// Latest full sync not yet applied, with the shares and clears that came after it. A newer sync
+    /// overwrites it, and ApplyPendingSync clears it only after the layer has taken it.
     /// </summary>
     private ClaimMapSyncPacket? pendingSync;
     private long resolveTickId;
@@ -65,7 +66,13 @@ public class IxmeZoClientModSystem : ModSystem
     {
         capi!.Event.EnqueueMainThreadTask(() =>
         {
-            ResolveLayer()?.SetShare(packet);
+            ApplyPendingSync();
+            if (ResolveLayer() == null)
+            {
+                HoldWithout(packet.ShareId).Add(packet);
+            }
+
+            layer?.SetShare(packet);
         }, "ixmezo-claimmap-share");
     }
 
@@ -73,7 +80,13 @@ public class IxmeZoClientModSystem : ModSystem
     {
         capi!.Event.EnqueueMainThreadTask(() =>
         {
-            ResolveLayer()?.ClearShare(packet.ShareId);
+            ApplyPendingSync();
+            if (ResolveLayer() == null)
+            {
+                HoldWithout(packet.ShareId);
+            }
+
+            layer?.ClearShare(packet.ShareId);
         }, "ixmezo-claimmap-clear");
     }
 
@@ -84,6 +97,14 @@ public class IxmeZoClientModSystem : ModSystem
             pendingSync = packet;
             ApplyPendingSync();
         }, "ixmezo-claimmap-sync");
+    }
+
+    /// <summary>Drops the share from the held sync, started if none is held; returns its entries.</summary>
+    private List<ClaimMapSharePacket> HoldWithout(string shareId)
+    {
+        pendingSync ??= new ClaimMapSyncPacket();
+        pendingSync.Entries.RemoveAll(entry => entry.ShareId == shareId);
+        return pendingSync.Entries;
     }
 
     private ClaimMapLayer? ResolveLayer()

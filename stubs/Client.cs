@@ -1,5 +1,5 @@
-// Stand-in for the game's API (Vintagestory.API.Client): what the mod calls, and what a host (the
-// example, the tests) needs to play the game's part.
+// Stand-in for the game's API (Vintagestory.API.Client): what the mod calls, and what a host needs
+// to play the game's part.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -164,7 +164,6 @@ public class ClientRenderer
 {
     private int lastTextureId;
 
-    /// <summary>The textures loaded, by id.</summary>
     public Dictionary<int, LoadedTexture> Textures { get; } = new();
 
     public List<TextureDraw> Draws { get; } = new();
@@ -191,14 +190,12 @@ public class LoadedTexture
     private readonly ICoreClientAPI capi;
 
     public int TextureId;
-    public int Width;
-    public int Height;
     public int[] Pixels = Array.Empty<int>();
 
     public LoadedTexture(ICoreClientAPI capi, int textureId, int width, int height)
     {
         this.capi = capi;
-        (TextureId, Width, Height) = (textureId, width, height);
+        TextureId = textureId;
     }
 
     public void Dispose() => capi.Render.Textures.Remove(TextureId);

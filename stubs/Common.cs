@@ -7,7 +7,7 @@ using Vintagestory.API.MathTools;
 
 namespace Vintagestory.API.Common;
 
-public enum EnumAppSide { Server, Client, Universal }
+public enum EnumAppSide { Server, Client }
 
 public enum EnumSeason { Spring, Summer, Fall, Winter }
 

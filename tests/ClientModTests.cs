@@ -158,9 +158,11 @@ public class ClientModTests
         Start(levelReady: false);
         Send(new ClaimMapSyncPacket { Entries = [Share("old", 1, (0, 0, 0, 0))] });
         Send(new ClaimMapSyncPacket { Entries = [Share("a", 2, (0, 0, 0, 0)), Share("b", 3, (1, 1, 1, 1))] });
+        Send(Share("e", 6, (2, 2, 2, 2)));
         Ready();
+        Send(new ClaimMapClearPacket { ShareId = "a" });
         api.Event.PassTime(1000);
-        Assert.Equal([2, 3], DrawnColours());
+        Assert.Equal([3, 6], DrawnColours());
 
         Send(new ClaimMapSyncPacket { Entries = [Share("c", 4, (0, 0, 0, 0))] });
         Send(Share("d", 5, (0, 0, 0, 0)));
