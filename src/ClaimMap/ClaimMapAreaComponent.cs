@@ -47,7 +47,7 @@ public class ClaimMapAreaComponent : MapComponent
     public override void Render(GuiElementMap map, float dt)
     {
         map.TranslateWorldPosToViewPos(worldPos, ref viewPos);
-        capi!.Render.Render2DTexture(texture.TextureId, (float)(map.Bounds.renderX + viewPos.X), (float)(map.Bounds.renderY + viewPos.Y), width * map.ZoomLevel, height * map.ZoomLevel, 50);
+        capi.Render.Render2DTexture(texture.TextureId, (float)(map.Bounds.renderX + viewPos.X), (float)(map.Bounds.renderY + viewPos.Y), width * map.ZoomLevel, height * map.ZoomLevel, 50);
     }
 
     public bool ContainsMouse(MouseEvent args, GuiElementMap map)
